@@ -45,7 +45,7 @@ namespace SydaBex.WebViewHost
 
             // The language is taken from the part before the first hyphen, e.g. "fr-CA" gives "fr"
             // and "pt-BR" gives "pt".
-            var baseCode = lower.Split('-', StringSplitOptions.None)[0];
+            var baseCode = lower.Split('-')[0];
             if (baseCode == "pt")
                 return "pt";
             if (Supported.Contains(baseCode))
@@ -110,7 +110,7 @@ namespace SydaBex.WebViewHost
         {
             // Appends to an existing query if one exists. Locale codes contain only letters and
             // hyphens, so escaping leaves them unchanged, e.g. "index.html?ui_locale=zh-Hans".
-            var sep = url.Contains('?', StringComparison.Ordinal) ? "&" : "?";
+            var sep = url.IndexOf('?') >= 0 ? "&" : "?";
             return url + sep + "ui_locale=" + Uri.EscapeDataString(uiLocale);
         }
     }

@@ -191,7 +191,7 @@ namespace SydaBex.WebViewHost
             const string url = "https://api.frankfurter.app/latest?from=CNY&to=USD,EUR,GBP,JPY";
             using var res = await Http.GetAsync(url);
             res.EnsureSuccessStatusCode();
-            await using var stream = await res.Content.ReadAsStreamAsync();
+            using var stream = await res.Content.ReadAsStreamAsync();
             using var doc = await JsonDocument.ParseAsync(stream);
             var root = doc.RootElement;
             // If the date is null, today's UTC date is used instead.
