@@ -188,7 +188,8 @@ namespace SydaBex.WebViewHost
 
         private static async Task<string> FetchFxAsync()
         {
-            const string url = "https://api.frankfurter.app/latest?from=CNY&to=USD,EUR,GBP,JPY";
+            // SYDABEX_FX_BASE, when set, replaces the service's base address.
+            var url = (Environment.GetEnvironmentVariable("SYDABEX_FX_BASE") ?? "https://api.frankfurter.app") + "/latest?from=CNY&to=USD,EUR,GBP,JPY";
             using var res = await Http.GetAsync(url);
             res.EnsureSuccessStatusCode();
             using var stream = await res.Content.ReadAsStreamAsync();
