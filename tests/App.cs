@@ -64,15 +64,21 @@ public class App : IDisposable
         var found = false;
         for (var i = 0; i < 60 && !process.HasExited; i++)
         {
-            var search = Process.Start(new ProcessStartInfo("xdotool", "search --name \"^" + title + "$\"") { UseShellExecute = false, RedirectStandardOutput = true })!;
-            foreach (var id in search.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var id in Xdotool("search --name \"^" + title + "$\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 found = true;
-                Process.Start("xdotool", "key --window " + id + " Return")!.WaitForExit();
+                Xdotool("key --window " + id + " Return");
             }
             process.WaitForExit(500);
         }
         return found && process.HasExited;
+    }
+
+    /// <summary>Runs xdotool on the test's display and returns what it prints.</summary>
+    public static string Xdotool(string args)
+    {
+        using var run = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true })!;
+        return run.StandardOutput.ReadToEnd();
     }
 
     public void Dispose()

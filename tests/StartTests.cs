@@ -12,9 +12,7 @@ public class StartTests
         Assert.Equal(
             "navigate https://calcsuite.local/index.html?ui_locale=de " + Path.Combine(App.Built, "www", "index.html"),
             app.NextLine());
-        var search = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "search --sync --name ^SydaBex$") { UseShellExecute = false, RedirectStandardOutput = true })!;
-        Assert.True(search.WaitForExit(30000));
-        Assert.NotEmpty(search.StandardOutput.ReadToEnd());
+        Assert.NotEmpty(App.Xdotool("search --sync --name ^SydaBex$"));
     }
 
     [Fact]

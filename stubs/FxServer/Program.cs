@@ -14,10 +14,12 @@ namespace FxServer
     {
         private static void Main(string[] args)
         {
-            var table = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rates.txt"))
+            var rows = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rates.txt"))
                 .Where(l => l.Trim().Length > 0 && !l.StartsWith("#"))
                 .Select(l => l.Split(' '))
-                .ToDictionary(p => p[0], p => p[1]);
+                .ToList();
+            var date = rows.First(p => p[0] == "date")[1];
+            var table = rows.Where(p => p[0] != "date").ToDictionary(p => p[0], p => double.Parse(p[1], CultureInfo.InvariantCulture));
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + args[0] + "/");
             listener.Start();
@@ -28,10 +30,10 @@ namespace FxServer
                 var query = context.Request.QueryString;
                 var from = query["from"] ?? "";
                 var to = (query["to"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                var known = context.Request.Url.AbsolutePath == "/latest" && to.Append(from).All(c => c != "date" && table.ContainsKey(c));
+                var known = context.Request.Url.AbsolutePath == "/latest" && to.Append(from).All(table.ContainsKey);
                 var body = known
-                    ? "{\"date\":\"" + table["date"] + "\",\"rates\":{" + string.Join(",", to.Select(c =>
-                        "\"" + c + "\":" + (Rate(table, c) / Rate(table, from)).ToString("R", CultureInfo.InvariantCulture))) + "}}"
+                    ? "{\"date\":\"" + date + "\",\"rates\":{" + string.Join(",", to.Select(c =>
+                        "\"" + c + "\":" + (table[c] / table[from]).ToString("R", CultureInfo.InvariantCulture))) + "}}"
                     : "{\"message\":\"not found\"}";
                 var bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = known ? 200 : 404;
@@ -40,8 +42,5 @@ namespace FxServer
                 context.Response.Close();
             }
         }
-
-        private static double Rate(System.Collections.Generic.Dictionary<string, string> table, string currency)
-            => double.Parse(table[currency], CultureInfo.InvariantCulture);
     }
 }
