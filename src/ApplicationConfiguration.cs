@@ -1,3 +1,5 @@
+using System.Windows.Forms;
+
 namespace SydaBex.WebViewHost
 {
     /// <summary>
@@ -7,8 +9,8 @@ namespace SydaBex.WebViewHost
     {
         public static void Initialize()
         {
-            global::System.Windows.Forms.Application.EnableVisualStyles();
-            global::System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
         }
     }
 }

@@ -1,13 +1,11 @@
-using SydaBex.WebViewHost;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
-using System.Runtime.InteropServices;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 
@@ -17,11 +15,11 @@ namespace SydaBex.WebViewHost
     /// 独立直发安装包宿主：用 WebView2（Windows 自带 Edge 内核）加载随包 UTF-8 静态资源。
     /// 首次运行若提示缺 WebView2 运行库，请从微软安装 Evergreen WebView2 Runtime。
     /// </summary>
-    internal sealed class MainForm : global::System.Windows.Forms.Form
+    internal sealed class MainForm : Form
     {
-        private readonly global::Microsoft.Web.WebView2.WinForms.WebView2 web = new()
+        private readonly WebView2 web = new()
         {
-            Dock = global::System.Windows.Forms.DockStyle.Fill,
+            Dock = DockStyle.Fill,
         };
 
         /// <summary>
@@ -47,11 +45,11 @@ namespace SydaBex.WebViewHost
                     var www = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "www"));
                     if (!File.Exists(Path.Combine(www, "index.html")))
                     {
-                        global::System.Windows.Forms.MessageBox.Show(
+                        MessageBox.Show(
                             webProbeMsg + "\n" + www,
                             "SydaBex",
-                            global::System.Windows.Forms.MessageBoxButtons.OK,
-                            global::System.Windows.Forms.MessageBoxIcon.Error);
+                            MessageBoxButtons.OK,
+                            MessageBoxIcon.Error);
                         Close();
                         return;
                     }
@@ -61,7 +59,7 @@ namespace SydaBex.WebViewHost
                     var userData = Path.Combine(AppContext.BaseDirectory, "WebView2-Profile");
                     Directory.CreateDirectory(userData);
                     
-                    var env = await global::Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, userData);
+                    var env = await CoreWebView2Environment.CreateAsync(null, userData);
                     await web.EnsureCoreWebView2Async(env);
 
                     web.CoreWebView2.Settings.IsWebMessageEnabled = true;
@@ -105,18 +103,18 @@ namespace SydaBex.WebViewHost
                     web.CoreWebView2.SetVirtualHostNameToFolderMapping(
                         "calcsuite.local",
                         www,
-                        global::Microsoft.Web.WebView2.Core.CoreWebView2HostResourceAccessKind.Allow);
+                        CoreWebView2HostResourceAccessKind.Allow);
 
                     var index = HostI18n.WithUiLocaleQuery("https://calcsuite.local/index.html", uiLocale);
                     web.CoreWebView2.Navigate(index);
                 }
                 catch (Exception ex)
                 {
-                    global::System.Windows.Forms.MessageBox.Show(
+                    MessageBox.Show(
                         ex.Message,
                         fatalTitle,
-                        global::System.Windows.Forms.MessageBoxButtons.OK,
-                        global::System.Windows.Forms.MessageBoxIcon.Error);
+                        MessageBoxButtons.OK,
+                        MessageBoxIcon.Error);
                     Close();
                 }
             };

@@ -1,3 +1,6 @@
+using System;
+using System.Windows.Forms;
+
 namespace SydaBex.WebViewHost
 {
     internal static class Program
@@ -5,11 +8,11 @@ namespace SydaBex.WebViewHost
         /// <summary>
         /// Windows Forms and the WebView2 control require a single-threaded apartment.
         /// </summary>
-        [global::System.STAThread]
+        [STAThread]
         static void Main()
         {
             ApplicationConfiguration.Initialize();
-            global::System.Windows.Forms.Application.Run(new global::SydaBex.WebViewHost.MainForm());
+            Application.Run(new MainForm());
         }
     }
 }
